@@ -3,7 +3,7 @@ namespace torneTec.SystemDesk.ComponentFoundation
     using System;
     using System.Collections.Generic;
     using System.Configuration;
-    using Microsoft.Practices.Unity;
+    using Unity;
     using Microsoft.Practices.Unity.Configuration;
 
     /// <summary>
