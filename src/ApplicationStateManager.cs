@@ -165,11 +165,11 @@ namespace torneTec.SystemDesk.ComponentFoundation
             if (returnBool && state != ProjectStateEnum.Saved)
             {
                 // Saved is never stored: SavedProject has already moved the state back to Opened,
-                // so a Saved request returns false even when the save completed.
+                // and a Saved request returns what SavedProject returned.
                 this.currentProjectState = state;
                 return true;
             }
-            return false;
+            return returnBool;
         }
 
         /// <summary>
