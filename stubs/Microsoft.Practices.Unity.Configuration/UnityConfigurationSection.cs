@@ -47,15 +47,13 @@ namespace Microsoft.Practices.Unity.Configuration
         }
 
         /// <summary>
-        /// Registers every configured type on the container; without mapTo the type maps to itself.
+        /// Registers every configured type on the container under its name, mapped to mapTo.
         /// </summary>
         public void Configure(IUnityContainer container)
         {
             foreach (string[] registration in registrations)
             {
-                Type from = Type.GetType(registration[0], true);
-                Type to = registration[1] == null ? from : Type.GetType(registration[1], true);
-                container.RegisterType(from, to, registration[2]);
+                container.RegisterType(Type.GetType(registration[0], true), Type.GetType(registration[1], true), registration[2]);
             }
         }
     }
