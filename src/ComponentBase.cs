@@ -226,10 +226,11 @@ namespace torneTec.SystemDesk.ComponentFoundation
             }
             catch (Exception e)
             {
-                // Reads e.InnerException, which is only set when the part constructor threw and
-                // the exception came wrapped from reflection.
-                throw new CreateIncludedComponentPartException("CreateIncludedComponentPart of " + this.GetType().Name + '\n' + "Could not create part: " + e.InnerException.TargetSite.ReflectedType.ToString() + '\n' +
-                    "Exception message: " + e.InnerException.Message, e.InnerException);
+                // A part constructor's exception comes wrapped from reflection; one from
+                // SetComponent comes unwrapped and is the cause itself.
+                Exception cause = e.InnerException ?? e;
+                throw new CreateIncludedComponentPartException("CreateIncludedComponentPart of " + this.GetType().Name + '\n' + "Could not create part: " + cause.TargetSite.ReflectedType.ToString() + '\n' +
+                    "Exception message: " + cause.Message, cause);
             }
             return returnPart;
         }
