@@ -34,24 +34,23 @@ namespace torneTec.SystemDesk.ComponentFoundation
             section.Configure(dependencyContainer);
             // Resolves all named ComponentBase registrations; this constructs every component and
             // so runs their CreateParts.
-            IEnumerable<ComponentBase> components2 = dependencyContainer.ResolveAll<ComponentBase>();
+            IEnumerable<ComponentBase> configuredComponents = dependencyContainer.ResolveAll<ComponentBase>();
 
             //This collection holds all components e.g. the ecu, workspace, calibration access etc..
             components = new List<ComponentBase>();
 
             // For all components in configured dll files,
             // do the component creation: Connect and initializeComponents
-            HashSet<Type> includedInterfaces = new HashSet<Type>();
-            Type interfaceType;
-            foreach (ComponentBase component in components2)
+            HashSet<Type> includedComponentTypes = new HashSet<Type>();
+            Type componentType;
+            foreach (ComponentBase component in configuredComponents)
             {
-                // Despite the name this is the concrete component class; two registrations of the
-                // same class are rejected.
-                interfaceType = component.GetType();
-                if (!includedInterfaces.Contains(interfaceType))
+                // Two registrations of the same component class are rejected.
+                componentType = component.GetType();
+                if (!includedComponentTypes.Contains(componentType))
                 {
                     components.Add(component);
-                    includedInterfaces.Add(interfaceType);
+                    includedComponentTypes.Add(componentType);
                 }
                 else
                 {
