@@ -74,21 +74,21 @@ namespace ComponentFoundation.Tests
         [Fact]
         public void LifecycleRunsThroughEveryState()
         {
-            // Job 1: components load in configuration order.
+            // Components load in configuration order.
             AssertDuplicateRegistrationRefused();
             Log.Clear();
             ApplicationStateManager manager = ApplicationStateManager.GetInstance();
             Expect(manager == ApplicationStateManager.GetInstance(),
                 "Provider.CreateParts", "Provider.CreateMultiPorts", "Consumer.CreateParts", "Consumer.CreateMultiPorts");
 
-            // Job 7: the part knows its component and is found under each of its interfaces.
+            // The part knows its component and is found under each of its interfaces.
             MultiPort registry = new MultiPort();
             RunnerPart runner = Assert.IsType<RunnerPart>(registry.GetService(typeof(IRunnableAdmin)));
             Assert.NotNull(runner.Owner);
             Assert.Same(runner, registry.GetService<IServiceB>());
             Assert.Equal(new object[] { runner, runner, runner }, new ServicesPort().All);
 
-            // Job 2: requests out of order change nothing.
+            // Requests out of order change nothing.
             Assert.False(manager.RequestApplicationState(ApplicationStateEnum.Running));
             Assert.False(manager.RequestApplicationState(ApplicationStateEnum.ShutDownAccepted));
             Assert.Empty(Log);
@@ -104,7 +104,7 @@ namespace ComponentFoundation.Tests
             Assert.True(manager.IsRunning);
             Assert.False(manager.RequestApplicationState(ApplicationStateEnum.Connected));
 
-            // Job 4: open, save and close, each vetoable; asking for the current state again fails.
+            // Open, save and close, each vetoable; asking for the current state again fails.
             Vetoed("Opening", () => manager.RequestProjectState(ProjectStateEnum.Opening));
             Expect(manager.RequestProjectState(ProjectStateEnum.Opening), "*.ProjectOpening");
             Expect(manager.RequestProjectState(ProjectStateEnum.Opened), "*.ProjectOpened");
@@ -115,7 +115,7 @@ namespace ComponentFoundation.Tests
             Expect(manager.RequestProjectState(ProjectStateEnum.Saved), "*.ProjectSaved");
             Assert.True(manager.IsProjectOpened);
 
-            // Job 5: autosave notifies all components and keeps the project state.
+            // Autosave notifies all components and keeps the project state.
             manager.RequestAutoSaved();
             Expect(manager.IsProjectOpened, "*.ProjectAutosaving", "*.ProjectAutosaved");
 
@@ -128,11 +128,11 @@ namespace ComponentFoundation.Tests
             Expect(manager.RequestProjectState(ProjectStateEnum.Opening), "*.ProjectOpening");
             Expect(manager.RequestProjectState(ProjectStateEnum.Closed), "*.ProjectClosed");
 
-            // Job 6: the simulator state is set.
+            // The simulator state is set.
             Assert.True(manager.RequestSimulatorState(SimulatorStateEnum.SimulationPaused));
             Assert.Equal(SimulatorStateEnum.SimulationPaused, manager.CurrentSimulatorState);
 
-            // Job 3: a component vetoes shutdown; Stopped needs ShutDownAccepted and empties the registry.
+            // A component vetoes shutdown; Stopped needs ShutDownAccepted and empties the registry.
             Vetoed("ShutDown", () => manager.RequestApplicationState(ApplicationStateEnum.ShutDownAccepted));
             Assert.True(manager.IsRunning);
             Assert.False(manager.RequestApplicationState(ApplicationStateEnum.Stopped));
